@@ -735,7 +735,7 @@ namespace TransparentTaskBarTool
         /// <param name="e"></param>
         private void btnSessions_Click(object sender, System.EventArgs e)
         {
-            ShowEditor();
+            ShowSessions();
         }
 
         /// <summary>
