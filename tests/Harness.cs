@@ -60,12 +60,12 @@ namespace TransparentTaskBarTool.Tests
 
         public TestPlayer()
         {
-            Text = WindowsMessaging.MAINPROGRAM_IDENT;
-            CreateHandle();
             Play = WindowsMessaging.RegisterWindowMessage(WindowsMessaging.MSG_PLAYVALUE);
             Control = WindowsMessaging.RegisterWindowMessage(WindowsMessaging.MSG_CONTROLVALUE);
             Volume = WindowsMessaging.RegisterWindowMessage(WindowsMessaging.MSG_VOLCHANGE);
             Timeline = WindowsMessaging.RegisterWindowMessage(WindowsMessaging.MSG_TIMELINE);
+            Text = WindowsMessaging.MAINPROGRAM_IDENT;
+            CreateHandle();
             Pump.For(50);
         }
 
