@@ -74,15 +74,26 @@ namespace TransparentTaskBarTool.Stubs
             base.WndProc(ref m);
         }
 
-        private static void Post(IntPtr message, int value)
+        /// <summary>
+        /// the band's window, or zero, said on the console, when none runs
+        /// </summary>
+        private static IntPtr FindBand()
         {
             IntPtr band = WindowsMessaging.FindWindow(null, WindowsMessaging.BANDOBJECT_IDENT);
             if (band == IntPtr.Zero)
             {
                 Console.WriteLine("no band is running");
-                return;
             }
-            WindowsMessaging.PostMessage(band, message, value, 0);
+            return band;
+        }
+
+        private static void Post(IntPtr message, int value)
+        {
+            IntPtr band = FindBand();
+            if (band != IntPtr.Zero)
+            {
+                WindowsMessaging.PostMessage(band, message, value, 0);
+            }
         }
 
         private void ReadInput()
@@ -120,10 +131,9 @@ namespace TransparentTaskBarTool.Stubs
         /// </summary>
         private static void SendText(string text)
         {
-            IntPtr band = WindowsMessaging.FindWindow(null, WindowsMessaging.BANDOBJECT_IDENT);
+            IntPtr band = FindBand();
             if (band == IntPtr.Zero)
             {
-                Console.WriteLine("no band is running");
                 return;
             }
             WindowsMessaging.COPYDATASTRUCT data = new WindowsMessaging.COPYDATASTRUCT();
