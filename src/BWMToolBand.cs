@@ -101,9 +101,14 @@ namespace TransparentTaskBarTool
         /// <param name="disposing">True if managed resources should be disposed; otherwise, false.</param>
         protected override void Dispose(bool disposing)
         {
-            if (disposing && this.components != null)
+            if (disposing)
             {
-                this.components.Dispose();
+                if (this.components != null)
+                {
+                    this.components.Dispose();
+                }
+                this.timer1.Dispose();
+                this.BackIMG.Dispose();
             }
             base.Dispose(disposing);
         }

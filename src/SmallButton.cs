@@ -38,6 +38,18 @@ namespace TransparentTaskBarTool
             this.Size = new Size(m_Strip.Width / frames, m_Strip.Height);
         }
 
+        /// <summary>
+        /// Dispose the picture strip.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                m_Strip.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         #endregion
 
         #region Properties

@@ -48,6 +48,10 @@ namespace TransparentTaskBarTool
         {
           components.Dispose();
         }
+        // DisabledIMG and CurrentSliderIMG share SliderIMG.
+        SliderIMG.Dispose();
+        VolumeBarIMG.Dispose();
+        VolumeBarOnIMG.Dispose();
       }
 
       base.Dispose(disposing);

@@ -117,10 +117,9 @@ namespace TransparentTaskBarTool
 		private void Dispose(bool disposing)
 		{
 			if (!this.disposed) {
-				// don't know what needs to be disposed, but we'll
-				// release the handle in case Dispose is called
+				// destroy the window, so the player can no longer find it by its caption
 				if (!this.Handle.Equals(IntPtr.Zero)) {
-					this.ReleaseHandle();
+					this.DestroyHandle();
 				}
 			}
 			// Set in every case, so later calls do nothing.
@@ -205,7 +204,7 @@ namespace TransparentTaskBarTool
 			IntPtr ptr;
 			string path = settings.PathToEXE;
 			if (File.Exists(path)) {
-				Process.Start(path);
+				Process.Start(path)?.Dispose();
 				int timeWaited = 0;
 				int waitTime = 5;
 				int timeInterval = 150;

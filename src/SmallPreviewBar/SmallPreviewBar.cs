@@ -96,6 +96,11 @@ namespace TransparentTaskBarTool.SmallPreviewBar
                 {
                     components.Dispose();
                 }
+                // The images exist only once the control has been created.
+                imgBar?.Dispose();
+                imgMarker?.Dispose();
+                iaDefault?.Dispose();
+                iaNormal?.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -216,6 +221,9 @@ namespace TransparentTaskBarTool.SmallPreviewBar
 
             // This applies any Percent that was set before the images existed.
             CalculateMarkerPos();
+
+            // UserControl raises Load from here.
+            base.OnCreateControl();
         }
         #endregion
 
