@@ -22,13 +22,13 @@ namespace TransparentTaskBarTool.Stubs
 
         public Player()
         {
-            CreateParams cp = new CreateParams();
-            cp.Caption = WindowsMessaging.MAINPROGRAM_IDENT;
-            CreateHandle(cp);
             m_Play = WindowsMessaging.RegisterWindowMessage(WindowsMessaging.MSG_PLAYVALUE);
             m_Control = WindowsMessaging.RegisterWindowMessage(WindowsMessaging.MSG_CONTROLVALUE);
             m_Volume = WindowsMessaging.RegisterWindowMessage(WindowsMessaging.MSG_VOLCHANGE);
             m_Timeline = WindowsMessaging.RegisterWindowMessage(WindowsMessaging.MSG_TIMELINE);
+            CreateParams cp = new CreateParams();
+            cp.Caption = WindowsMessaging.MAINPROGRAM_IDENT;
+            CreateHandle(cp);
         }
 
         [STAThread]
