@@ -967,13 +967,13 @@ namespace TransparentTaskBarTool
             uint c = 0;
 
             // add the version nyumber on top
-            this.AddMenuItem(hMenu, Application.ProductVersion.ToString(), (uint)cmd, uMenuIndex + c++);
+            this.AddMenuItem(hMenu, Application.ProductVersion, cmd, uMenuIndex + c++);
             // The version line and "Open Sound Files..." both use offset 0, so choosing either one
             // arrives in InvokeCommand as 0.
-            this.AddMenuItem(hMenu, "Open Sound Files...", (uint)cmd, uMenuIndex + c++);
+            this.AddMenuItem(hMenu, "Open Sound Files...", cmd, uMenuIndex + c++);
             // Offsets must match the InvokeCommand cases, not the display order. That is why this
             // third entry uses 7.
-            this.AddMenuItem(hMenu, "Open URL...", (uint)(cmd + 7), uMenuIndex + c++);
+            this.AddMenuItem(hMenu, "Open URL...", cmd + 7, uMenuIndex + c++);
             AddMenuSeparator(hMenu, uMenuIndex + c++);
 
             // depending on settings, set this text

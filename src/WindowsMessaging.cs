@@ -78,13 +78,13 @@ namespace TransparentTaskBarTool
 		// Windows procedure handler
 		protected override void WndProc(ref System.Windows.Forms.Message m) 
 		{
-			if (m.Msg == ((IntPtr)MSG_PLAYVALUE_ID).ToInt32()) {
+			if (m.Msg == MSG_PLAYVALUE_ID.ToInt32()) {
 				OnPlay(m.WParam.ToInt32());
-			} else if (m.Msg == ((IntPtr)MSG_CONTROLVALUE_ID).ToInt32()) {
+			} else if (m.Msg == MSG_CONTROLVALUE_ID.ToInt32()) {
 				OnControl(m.WParam.ToInt32());
-			} else if (m.Msg == ((IntPtr)MSG_VOLCHANGE_ID).ToInt32()) {
+			} else if (m.Msg == MSG_VOLCHANGE_ID.ToInt32()) {
 				OnVolumeChange(m.WParam.ToInt32());
-			} else if (m.Msg == ((IntPtr)MSG_TIMELINE_ID).ToInt32()) {
+			} else if (m.Msg == MSG_TIMELINE_ID.ToInt32()) {
 				OnTimelineChange(m.WParam.ToInt32());
 			} else if (m.Msg == WM_COPYDATA) {
 				COPYDATASTRUCT l = (COPYDATASTRUCT)m.GetLParam(typeof(COPYDATASTRUCT));
