@@ -417,18 +417,9 @@ namespace TransparentTaskBarTool
         /// <param name="contvalue">control message constant</param>
         private void WM_Control(int contvalue)
        {
-          ControlMessageValues cm = ControlMessageValues.None;
+          // Values with no matching case leave the switch without any effect.
+          ControlMessageValues cm = (ControlMessageValues)contvalue;
 
-            try
-            {
-                cm = (ControlMessageValues)contvalue;
-            }
-            catch
-            { }
-
-
-          // Casting an int to the enum never throws. Values with no matching case leave the switch
-          // without any effect.
           switch(cm)
           {
              // Closing the player and restoring the player both stop the marquee and take the
@@ -476,7 +467,7 @@ namespace TransparentTaskBarTool
             // Elapsed runs on the UI thread because timer1.SynchronizingObject is this control.
             // Cursor.Position is in screen coordinates, so it is converted before testing against
             // ClientRectangle.
-            Point coord = PointToClient(new Point(Cursor.Position.X, Cursor.Position.Y));
+            Point coord = PointToClient(Cursor.Position);
 
             // if mouse is not within the toolbar, turn off timer and show marquee
             if (!ClientRectangle.Contains(coord))

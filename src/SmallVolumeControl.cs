@@ -261,11 +261,8 @@ namespace TransparentTaskBarTool
 
      private void slider_MouseMove(object sender, MouseEventArgs e)
      {
-      int x;
-
       //hand
-      Point p = PointToClient(Cursor.Position);
-      x = p.X;
+      int x = PointToClient(Cursor.Position).X;
 
       if (mousedown || (x > SliderPosition.X && x < SliderPosition.X + CurrentSliderIMG.Width))
       {

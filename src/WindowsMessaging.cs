@@ -89,13 +89,11 @@ namespace TransparentTaskBarTool
 			} else if (m.Msg == WM_COPYDATA) {
 				COPYDATASTRUCT l = (COPYDATASTRUCT)m.GetLParam(typeof(COPYDATASTRUCT));
 				byte[] text = new byte[l.cbData];
-				IntPtr strr = l.lpData;
 				// lpData is only valid while this message is handled, so the bytes are copied out
 				// first. cbData counts bytes of UTF-16 text, so "ab" arrives as 4; zero gives an
 				// empty string.
-				Marshal.Copy(strr, text, 0, l.cbData);
-				string res = Encoding.Unicode.GetString(text);
-				OnTextChange(res);
+				Marshal.Copy(l.lpData, text, 0, l.cbData);
+				OnTextChange(Encoding.Unicode.GetString(text));
 			}
 			// Every message, handled or not, still gets default processing.
 			base.WndProc (ref m);

@@ -317,10 +317,7 @@ namespace TransparentTaskBarTool.SmallPreviewBar
             if (!mousedown)
             {
                 // Click
-                int x =
-                    (this.PointToClient(new
-                    Point(Cursor.Position.X, Cursor.Position.Y))).X -
-                    imgMarker.Width / 2;
+                int x = this.PointToClient(Cursor.Position).X - imgMarker.Width / 2;
                 // Half the marker width is subtracted so the marker centres on the click. Integer
                 // division truncates, so x = 23 over 44 px of travel gives 52.
                 int tpc = 100 * x / (imgBar.Width - imgMarker.Width);
@@ -360,9 +357,7 @@ namespace TransparentTaskBarTool.SmallPreviewBar
                 return;
             }
 
-            int x =
-                (this.PointToClient(new
-                Point(Cursor.Position.X, Cursor.Position.Y))).X;
+            int x = this.PointToClient(Cursor.Position).X;
             // The comparisons are strict, so a press exactly on either edge of the marker does not
             // start a drag.
             if (x > MarkerRect.X && x < MarkerRect.X + imgMarker.Width)
@@ -381,13 +376,7 @@ namespace TransparentTaskBarTool.SmallPreviewBar
         #region MouseMove...
         protected override void OnMouseMove(MouseEventArgs e)
         {
-            int x;
-            Point tmpCoord;
-            tmpCoord =
-                this.PointToClient(new
-                Point(Cursor.Position.X, Cursor.Position.Y));
-
-            x = tmpCoord.X;
+            int x = this.PointToClient(Cursor.Position).X;
             if (mousedown || (x > MarkerRect.X && x < MarkerRect.X + imgMarker.Width))
             {
                 if (Cursor != System.Windows.Forms.Cursors.Hand)
@@ -405,8 +394,7 @@ namespace TransparentTaskBarTool.SmallPreviewBar
 
             // During a drag, the cursor x plus the offset is the marker's new left edge. It maps
             // to a percent like a click does, but without the half-width shift.
-            x = (this.PointToClient(new
-                Point(Cursor.Position.X, Cursor.Position.Y))).X + mouseoffset;
+            x = this.PointToClient(Cursor.Position).X + mouseoffset;
             if (mousedown)
             {
                 int newPosition = 100 * x / (imgBar.Width - imgMarker.Width);
