@@ -226,8 +226,8 @@ namespace TransparentTaskBarTool
       // Filled width runs to the knob's centre; the source rectangle has the same size, so the
       // "on" image is cropped, not stretched.
       Rectangle ONRect = new Rectangle(VolumeBarRect.X, VolumeBarRect.Y, SliderPosition.X + SliderIMG.Width / 2, VolumeBarRect.Height);
-      Rectangle ONRect2 = new Rectangle(0,0 , ONRect.Width, ONRect.Height);
-      g.DrawImage(VolumeBarOnIMG, ONRect,ONRect2, GraphicsUnit.Pixel);
+      Rectangle ONSourceRect = new Rectangle(0,0 , ONRect.Width, ONRect.Height);
+      g.DrawImage(VolumeBarOnIMG, ONRect,ONSourceRect, GraphicsUnit.Pixel);
 
       // Recomputed from the value on every paint so the knob follows a resize.
       int position = (Width - CurrentSliderIMG.Width) * (m_Value - Minimum) / (Maximum - Minimum);

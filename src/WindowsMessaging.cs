@@ -87,12 +87,12 @@ namespace TransparentTaskBarTool
 			} else if (m.Msg == MSG_TIMELINE_ID.ToInt32()) {
 				OnTimelineChange(m.WParam.ToInt32());
 			} else if (m.Msg == WM_COPYDATA) {
-				COPYDATASTRUCT l = (COPYDATASTRUCT)m.GetLParam(typeof(COPYDATASTRUCT));
-				byte[] text = new byte[l.cbData];
+				COPYDATASTRUCT copyData = (COPYDATASTRUCT)m.GetLParam(typeof(COPYDATASTRUCT));
+				byte[] text = new byte[copyData.cbData];
 				// lpData is only valid while this message is handled, so the bytes are copied out
 				// first. cbData counts bytes of UTF-16 text, so "ab" arrives as 4; zero gives an
 				// empty string.
-				Marshal.Copy(l.lpData, text, 0, l.cbData);
+				Marshal.Copy(copyData.lpData, text, 0, copyData.cbData);
 				OnTextChange(Encoding.Unicode.GetString(text));
 			}
 			// Every message, handled or not, still gets default processing.

@@ -261,9 +261,9 @@ namespace TransparentTaskBarTool.SmallPreviewBar
                 // The marker travels over the bar width minus the marker width, so at 100 its
                 // right edge meets the bar's end. For example, with a 51 px bar and a 7 px marker,
                 // 50 gives 0.5 × 44 = 22.
-                int p0s = Convert.ToInt32((m_Percent / 100) * (imgBar.Width -
+                int markerX = Convert.ToInt32((m_Percent / 100) * (imgBar.Width -
                     imgMarker.Width));
-                MarkerRect = new Rectangle(p0s, 0, imgMarker.Width, imgMarker.Height);
+                MarkerRect = new Rectangle(markerX, 0, imgMarker.Width, imgMarker.Height);
             }
         }
         #endregion
@@ -320,18 +320,18 @@ namespace TransparentTaskBarTool.SmallPreviewBar
                 int x = this.PointToClient(Cursor.Position).X - imgMarker.Width / 2;
                 // Half the marker width is subtracted so the marker centres on the click. Integer
                 // division truncates, so x = 23 over 44 px of travel gives 52.
-                int tpc = 100 * x / (imgBar.Width - imgMarker.Width);
-                if (tpc < 0)
+                int newPosition = 100 * x / (imgBar.Width - imgMarker.Width);
+                if (newPosition < 0)
                 {
                     Percent = 0;
                 }
-                else if (tpc > 100)
+                else if (newPosition > 100)
                 {
                     Percent = 100;
                 }
                 else
                 {
-                    Percent = tpc;
+                    Percent = newPosition;
                 }
             }
             else
