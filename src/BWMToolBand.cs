@@ -990,7 +990,7 @@ namespace TransparentTaskBarTool
             this.AddMenuSeparator(hMenu, uMenuIndex + c++);
 
 
-            // At this point c is 14: eleven items and four separators, counting the version line.
+            // At this point c is 14: ten items and four separators, counting the version line.
             return MAKE_HRESULT(0, 0, c);
         }
 

@@ -100,7 +100,7 @@ namespace TransparentTaskBarTool
      public event ScrollEventHandler Scroll;
 
      ///<summary>
-     /// WhenScroll method
+     /// raises Scroll
      ///</summary>
      protected virtual void OnScroll()
      {
@@ -120,7 +120,7 @@ namespace TransparentTaskBarTool
      }
 
      ///<summary>
-     /// WhenValueChanged method
+     /// raises ValueChanged
      ///</summary>
      protected virtual void OnValueChanged()
      {
